@@ -1,0 +1,9 @@
+/*
+ * Declares an empty MonoBehaviour with no fields or methods of its own.
+ */
+using UnityEngine;
+
+public class SideDoor : MonoBehaviour
+{
+    
+}
