@@ -230,7 +230,7 @@ public class Player2D : MonoBehaviour
             }
             Aim();
 
-            if (Input.GetButtonDown("Fire1") && delay < Time.time && gun.type == Gun.GunType.Semi)
+            if (Input.GetButtonDown("Fire1") && delay < Time.time && gun.type == Gun.GunType.SemiAutomatic)
             {
                 burstAmount = gun.burstAmount;
                 delay = Time.time + (1 / gun.currentFireRate) * gun.burstAmount;
@@ -561,7 +561,7 @@ public class Player2D : MonoBehaviour
     {
         switch (item.type)
         {
-            case Item.ItemType.Common :
+            case Item.ItemType.Pickup :
                 switch (item.id)
                 {
                     case 0:
@@ -612,7 +612,7 @@ public class Player2D : MonoBehaviour
                         break;
                 }
                 break;
-            case Item.ItemType.Tool : 
+            case Item.ItemType.Item : 
                 switch (item.id)
                 {
                     case 0:
@@ -637,7 +637,7 @@ public class Player2D : MonoBehaviour
             case Item.ItemType.Melee :
                 if (GameManager.control.playerData.melee > -1)
                 {
-                    Instantiate(GameManager.control.gunPrefabs[GameManager.control.playerData.melee], transform.position, Quaternion.identity);
+                    Instantiate(GameManager.control.meleePrefabs[GameManager.control.playerData.melee], transform.position, Quaternion.identity);
                 }
                 GameManager.control.playerData.melee = item.id;
                 melee = GameManager.control.melees[GameManager.control.playerData.melee];
