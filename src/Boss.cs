@@ -28,6 +28,14 @@ public class Boss : Entity
         dead = true;
     }
 
+    private void OnDestroy()
+    {
+        if (!dead)
+        {
+            GameManager.control.bosses--; // A boss that leaves alive, with its scene or replaced on load, is counted out too
+        }
+    }
+
     public void PlaySound(AudioClip sound)
     {
         audioSource.pitch = Random.Range(0.8f, 1.2f); // Randomise pitch so sounds don't sound repetative

@@ -182,6 +182,7 @@ namespace UnityEngine
                 foreach (var t in r.types)
                     if (!components.Any(t.IsInstanceOfType)) AddComponent(t);
             var c = Attach((Component)Activator.CreateInstance(type));
+            Engine.Fill(c, 0);
             if (c is MonoBehaviour mb && !Engine.building && activeInHierarchy && !IsAsset)
             {
                 mb.awoken = true;
@@ -472,6 +473,7 @@ namespace UnityEngine
             Input.BeginFrame();
             Time.deltaTime = Time.frameTime * Time.timeScale;
             Time.time += Time.deltaTime;
+            Destroys();
             CallAll("Start", true);
             if (Time.deltaTime > 0)
             {
@@ -482,17 +484,22 @@ namespace UnityEngine
             RunCoroutines(false);
             CallAll("LateUpdate");
             RunCoroutines(true);
-            foreach (var d in destroys.Where(d => d.at <= Time.time).ToList())
-            {
-                destroys.Remove(d);
-                DestroyNow(d.obj);
-            }
+            Destroys();
             if (pendingScene is var (name, op))
             {
                 pendingScene = null;
                 LoadScene(name, op);
             }
             Input.EndFrame();
+        }
+
+        static void Destroys()
+        {
+            foreach (var d in destroys.Where(d => d.at <= Time.time).ToList())
+            {
+                destroys.Remove(d);
+                DestroyNow(d.obj);
+            }
         }
 
         static bool endOfFramePhase;
@@ -549,6 +556,8 @@ namespace UnityEngine
         internal static void DestroyNow(Object obj)
         {
             if (obj is null || obj.destroyed) return;
+            foreach (var mb in (obj as GameObject)?.components.OfType<MonoBehaviour>().ToList() ?? new List<MonoBehaviour> { obj as MonoBehaviour })
+                if (mb != null && mb.awoken) Call(mb, "OnDestroy");
             if (obj is GameObject go)
             {
                 foreach (var child in go.transform.children.ToList()) DestroyNow(child.gameObject);
@@ -631,9 +640,28 @@ namespace UnityEngine
             }
         }
 
+        // As the engine's serializer does, a new component's serialized fields are never null: arrays, lists,
+        // strings and [Serializable] classes get empty values.
+        internal static void Fill(object o, int depth)
+        {
+            for (var t = o.GetType(); depth < 8 && t != null && t.Assembly != typeof(Engine).Assembly && t != typeof(object); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.GetValue(o) != null || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+                    var ft = f.FieldType;
+                    object v = ft == typeof(string) ? "" : ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0)
+                        : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? Activator.CreateInstance(ft)
+                        : ft.IsSerializable && ft.IsClass && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(ft) : null;
+                    if (v == null) continue;
+                    f.SetValue(o, v);
+                    if (!(v is string || v is IList)) Fill(v, depth + 1);
+                }
+        }
+
         static object Copy(object v, Dictionary<object, object> map)
         {
-            if (v == null || v is string || v.GetType().IsValueType || v is Delegate) return v;
+            if (v is Delegate d) return d.Target != null && map.TryGetValue(d.Target, out var target) ? Delegate.CreateDelegate(d.GetType(), target, d.Method) : d;
+            if (v == null || v is string || v.GetType().IsValueType) return v;
             if (map.TryGetValue(v, out var mapped)) return mapped;
             if (v is Object) return v;
             var type = v.GetType();
