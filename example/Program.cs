@@ -126,7 +126,7 @@ public static class Commands
                 case Delegate _: return value.GetType().Name;
             }
             var type = value.GetType();
-            if (type.IsSerializable && !type.IsPrimitive && !type.IsEnum && type.Namespace == null) return JsonUtility.ToJson(value);
+            if (type.IsDefined(typeof(SerializableAttribute), false) && !type.IsPrimitive && !type.IsEnum && type.Namespace == null) return JsonUtility.ToJson(value);
             return Convert.ToString(value, CultureInfo.InvariantCulture);
         }
         catch (Exception)

@@ -50,6 +50,7 @@ public class Door : ObjectPos {
 
             } else if (locked == false || (GameManager.control.playerData.keys > 0 && special == false) || (GameManager.control.playerData.specialKeys > 0 && special == true)) {
                 if (locked == true) {
+                    open = true;
                     if (special) {
                         GameManager.control.playerData.specialKeys--;
                         GameManager.control.Save(false);

@@ -634,7 +634,7 @@ namespace UnityEngine
                 bool engineType = t.Assembly == typeof(Engine).Assembly || !typeof(Component).IsAssignableFrom(t);
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized || f.IsInitOnly || !(engineType || f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+                    if (f.IsDefined(typeof(NonSerializedAttribute)) || f.IsInitOnly || !(engineType || f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
                     f.SetValue(to, Copy(f.GetValue(from), map));
                 }
             }
@@ -647,11 +647,11 @@ namespace UnityEngine
             for (var t = o.GetType(); depth < 8 && t != null && t.Assembly != typeof(Engine).Assembly && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.GetValue(o) != null || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+                    if (f.GetValue(o) != null || f.IsDefined(typeof(NonSerializedAttribute)) || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
                     var ft = f.FieldType;
                     object v = ft == typeof(string) ? "" : ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0)
                         : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? Activator.CreateInstance(ft)
-                        : ft.IsSerializable && ft.IsClass && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(ft) : null;
+                        : ft.IsDefined(typeof(SerializableAttribute), false) && ft.IsClass && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(ft) : null;
                     if (v == null) continue;
                     f.SetValue(o, v);
                     if (!(v is string || v is IList)) Fill(v, depth + 1);
@@ -685,7 +685,7 @@ namespace UnityEngine
                 foreach (DictionaryEntry e in dict) copy[e.Key] = e.Value;
                 return copy;
             }
-            if (type.IsSerializable && type.Namespace?.StartsWith("System") != true)
+            if (type.IsDefined(typeof(SerializableAttribute), false) && type.Namespace?.StartsWith("System") != true)
             {
                 var copy = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
                 map[v] = copy;
