@@ -85,7 +85,6 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isActiveAndEnabled => enabled && go.activeInHierarchy;
     }
 
     public class Coroutine : YieldInstruction
@@ -116,10 +115,6 @@ namespace UnityEngine
             foreach (var c in Engine.coroutines.Where(c => c.routine == routine)) c.done = true;
         }
         public void StopCoroutine(Coroutine c) { if (c != null) c.done = true; }
-        public void StopAllCoroutines()
-        {
-            foreach (var c in Engine.coroutines.Where(c => c.owner == this)) c.done = true;
-        }
     }
 
     public class YieldInstruction { }
@@ -157,7 +152,6 @@ namespace UnityEngine
         internal GameObject(bool bare) { }
 
         public Transform transform => (Transform)components[0];
-        public GameObject gameObject => this;
         public bool activeSelf => active;
         public bool activeInHierarchy => !destroyed && active && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
         internal bool IsAsset => transform.root.gameObject.prefab;
@@ -205,7 +199,6 @@ namespace UnityEngine
             Walk(this);
             return list.ToArray();
         }
-        public bool CompareTag(string t) => tag == t;
     }
 
     public class Transform : Component
@@ -234,9 +227,7 @@ namespace UnityEngine
             get => parentT is null ? lr : parentT.rotation * lr;
             set => lr = parentT is null ? value : Inverse(parentT.rotation) * value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value.x, value.y, value.z); }
         public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Mul(lossyScale, p);
         public Vector3 InverseTransformPoint(Vector3 p) => Div(Inverse(rotation) * (p - position), lossyScale);
@@ -305,7 +296,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message?.ToString() ?? "Null");
-        public static void LogError(object message) => Console.Error.WriteLine(message);
         public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0) { }
     }

@@ -490,7 +490,7 @@ public class WorldTests : GameTest
         Assert.Equal(new Vector3(2.5f, 4, 0), Host.Find("Pixel Sign").transform.position);  // RoundPos
         Assert.Equal(new Vector2(4, 1), Get<SpriteRenderer>("Banner Trim").size);  // TiledChild
         Assert.Equal(new Vector2(6, 4), Get<MeshRenderer>("Waterfall").material.textureScales["_MainTex"]);  // TextureScaleChange
-        Assert.Equal(Mathf.Round(Time.time) * 6 % 360, Host.Find("Clock").transform.eulerAngles.z, 2);  // Turn
+        Assert.Equal(Mathf.Round(Time.time) * 6 % 360, Host.Find("Clock").transform.rotation.eulerAngles.z, 2);  // Turn
     }
 
     [Fact]
