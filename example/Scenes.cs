@@ -167,7 +167,7 @@ public static class Scenes
     static DialogGenerator Talker(GameObject g, DialogBranch d)
     {
         var t = g.AddComponent<DialogGenerator>();
-        t.dialog = t.currentDialog = d; t.speechBubblePrefab = bubble; t.offset = new Vector3(0, 2.5f); t.action = Ev();
+        t.dialog = t.currentDialog = d; t.speechBubblePrefab = bubble; t.offset = new Vector3(0, 2.5f);
         return t;
     }
 
@@ -183,7 +183,6 @@ public static class Scenes
         gm.postProcessing = volume;
         var sting = gmo.AddComponent<AudioSource>(); sting.clip = A("Death Sting", 2);
         gm.onDie = Ev(sting.Play);
-        gm.playerData = new PlayerData(); gm.saveData = new SaveData(); gm.objects = new List<ObjectPos>();
         var semi = Gun.GunType.SemiAutomatic; var auto = Gun.GunType.Automatic;
         gm.guns = new[]
         {
@@ -284,9 +283,8 @@ public static class Scenes
         pl.items = new[] { "Held Candle", "Held Gun", "Held Medkit" }.Select(n => { var i = Go(n, arms.transform, 0.5f); Sr(i); i.SetActive(false); return i.transform; }).ToArray();
         pl.shot = Go("Shot", arms.transform, 0.9f).transform;
         pl.laserPrefab = laser; pl.shotLaserPrefab = shotLaser; pl.hitPrefab = spark; pl.textPrefab = bubble; pl.enemyHitPrefab = blood; pl.enemyHeadshotPrefab = headBlood;
-        pl.gun = new Gun(); pl.melee = new Melee(); pl.equipped = -1;
+        pl.equipped = -1;
         pl.layerMask = Mask(0, Ground, Foe, EBlt);  // not the player itself, items, triggers, doors or bullets
-        pl.pickups = new List<Item>(); pl.interactions = new List<Interactable>(); pl.notes = new List<Note>();
         pl.itemSounds = Clips("Pick Up", "Keys", "Weapon Pick Up", "Heal Pick Up");
         pl.noteSounds = Clips("Paper", "Paper Crumple");
         pl.dialogSounds = Clips("Voice Low", "Voice High");
@@ -354,7 +352,7 @@ public static class Scenes
         var d = blast ? g.AddComponent<BlastDoor>() : g.AddComponent<Door>();  // adds AudioSource
         Box(g, 3, 2, 1, true); Box(g, 0.5f, 3, 1.5f);  // the trigger the player walks into, the solid door
         d.dark = Go(n + " Dark", g.transform, 3, 1); Sr(d.dark);
-        d.sprites = Sprites(n); d.sounds = Clips("Door Open", "Door Locked", "Door Blocked").ToList(); d.onOpen = Ev();
+        d.sprites = Sprites(n); d.sounds = Clips("Door Open", "Door Locked", "Door Blocked").ToList();
         return d;
     }
 
