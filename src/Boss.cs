@@ -30,10 +30,7 @@ public class Boss : Entity
 
     private void OnDestroy()
     {
-        if (!dead)
-        {
-            GameManager.control.bosses--; // A boss that leaves alive, with its scene or replaced on load, is counted out too
-        }
+        Die(); // A boss that leaves alive, with its scene or replaced on load, is counted out too
     }
 
     public void PlaySound(AudioClip sound)

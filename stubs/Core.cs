@@ -624,11 +624,14 @@ namespace UnityEngine
                 bool engineType = t.Assembly == typeof(Engine).Assembly || !typeof(Component).IsAssignableFrom(t);
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsDefined(typeof(NonSerializedAttribute)) || f.IsInitOnly || !(engineType || f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+                    if (f.IsInitOnly || !(engineType ? !f.IsDefined(typeof(NonSerializedAttribute)) : Serialized(f))) continue;
                     f.SetValue(to, Copy(f.GetValue(from), map));
                 }
             }
         }
+
+        // The fields the engine's serializer keeps: public or [SerializeField], and not [NonSerialized].
+        static bool Serialized(FieldInfo f) => !f.IsDefined(typeof(NonSerializedAttribute)) && (f.IsPublic || f.IsDefined(typeof(SerializeField)));
 
         // As the engine's serializer does, a new component's serialized fields are never null: arrays, lists,
         // strings and [Serializable] classes get empty values.
@@ -637,7 +640,7 @@ namespace UnityEngine
             for (var t = o.GetType(); depth < 8 && t != null && t.Assembly != typeof(Engine).Assembly && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.GetValue(o) != null || f.IsDefined(typeof(NonSerializedAttribute)) || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+                    if (f.GetValue(o) != null || !Serialized(f)) continue;
                     var ft = f.FieldType;
                     object v = ft == typeof(string) ? "" : ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0)
                         : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? Activator.CreateInstance(ft)
