@@ -244,7 +244,7 @@ public class GameGuiManager : MonoBehaviour
      public void GoToScene(string scene)
      {
         anim.SetTrigger("FadeOut");
-        StartCoroutine(GameManager.control.GoToScene(scene, 0));
+        GameManager.control.StartCoroutine(GameManager.control.GoToScene(scene, 1));
      }
 
     public void UpdateProgress(float progress)
@@ -263,7 +263,7 @@ public class GameGuiManager : MonoBehaviour
         Time.timeScale = 1;
         Cursor.lockState = CursorLockMode.None;
         Cursor.visible = true;
-        StartCoroutine(GameManager.control.GoToScene("MainMenu", 0));
+        GameManager.control.StartCoroutine(GameManager.control.GoToScene("MainMenu", 0));
     }
     
     private void Update()

@@ -401,12 +401,14 @@ public class GameManager : MonoBehaviour
         loading = false;
 
         float time = playerData.time;
+        int deaths = playerData.deaths;
 
         playerData = new PlayerData();
 
         playerData.ammo = new int[guns.Length];
         playerData.ammoInClip = new int[guns.Length];
         playerData.time = time;
+        playerData.deaths = deaths;
         playerData.scene = SceneManager.GetActiveScene().name;
 
         playerPos = new Vector3(0, 0, 0);
@@ -418,7 +420,7 @@ public class GameManager : MonoBehaviour
     {
         LoadPlayerData();
 
-        StartCoroutine(GoToScene(playerData.scene));
+        StartCoroutine(GoToScene(SceneManager.GetActiveScene().name));
     }
 
     public IEnumerator GoToScene(string scene, int type = 0) //0 = ., 1 = win, 2 = lose
@@ -479,6 +481,8 @@ public class GameManager : MonoBehaviour
 
     void OnLevelLoad(Scene scene, LoadSceneMode mode)
     {
+        enemies = 0;
+
         //If main menu
         if (scene.name == "MainMenu")
         {

@@ -18,6 +18,8 @@ public class MenuTests : GameTest
     static void Restart() { Host.Reset(); Commands.Start(); }  // the next run, same save folder
     static void Endless() => Run("call GameManager GoToScene LEVEL ENDLESS", "wait 0.3");
     static void GoTo(int type) { Gm.StartCoroutine(Gm.GoToScene("LEVEL TUTORIAL", type)); Run("wait 0.2"); }
+    static void Die() => Run("call Player Damage 100", "wait 1.5");
+    static void NextLevel() { Host.Find("Player").transform.position = new Vector3(106, 0); Walk(1); }
     static float Cutoff => SoundManager.sound.mixer.parameters["Master Cutoff Freq"];
     static string Text(string name) => Get<TextMeshProUGUI>(name).text;
     static Image Img(string name) => Get<Image>(name);
@@ -92,11 +94,10 @@ public class MenuTests : GameTest
     public void DeathInEndlessRestartsTheLevelCountingADeath()
     {
         Endless();
-        var data = Data;
         var player = Host.Find("Player");
-        Run("call Player Damage 100", "wait 1.5");
+        Die();
         Assert.Contains("Analytics: Die {Level: LEVEL ENDLESS}", Log);
-        Assert.Equal(1, data.deaths);
+        Assert.Equal(1, Data.deaths);
         Assert.Equal("LEVEL ENDLESS", Scene);
         Assert.True(player == null);
         Assert.Equal(100, Data.health);
@@ -106,10 +107,10 @@ public class MenuTests : GameTest
     [Fact]
     public void TwoDeathsStepTheDifficultyDown()
     {
-        NewGame();
-        GoTo(2);
+        Endless();
+        Die();
         Assert.Equal(1, Gm.difficulty.enemyDamageMultiplier);
-        GoTo(2);
+        Die();
         Assert.Equal(0.5f, Gm.difficulty.enemyDamageMultiplier);
         Assert.Equal(1.2f, Gm.difficulty.playerSpeedMultiplier);
     }
@@ -118,8 +119,9 @@ public class MenuTests : GameTest
     public void TwoWinsStepTheDifficultyUpUnlessDynamicDifficultyIsOff()
     {
         NewGame();
-        GoTo(1);
-        GoTo(1);
+        NextLevel();
+        Assert.Equal(1, Gm.difficulty.enemyDamageMultiplier);
+        NextLevel();
         Assert.Equal(1.5f, Gm.difficulty.enemyDamageMultiplier);
         Restart();
         Run("call Settings ToggleValue Dynamic Difficulty");
@@ -153,16 +155,13 @@ public class MenuTests : GameTest
     {
         NewGame();
         TakeKey();
-        Run("press Cancel", "call GUI Reload");
-        Assert.Equal(0, Data.keys);  // TempSave.ken from New: no key, scene MainMenu
-        Assert.Equal("MainMenu", Data.scene);
-        Run("wait 0.2");
+        Run("press Cancel", "call GUI Reload", "wait 0.2");
+        Assert.Equal("LEVEL TUTORIAL", Scene);
+        Assert.Equal(0, Data.keys);  // TempSave.ken from New
+        Assert.Contains("Key", Items);
+        Run("press Cancel", "wait 1", "call GUI MainMenu", "wait 0.2");
         Assert.Equal("MainMenu", Scene);
-        NewGame();
-        Run("press Cancel", "wait 1", "call GUI MainMenu");
         Assert.Equal(1, Time.timeScale);
-        Run("wait 0.2");
-        Assert.Equal("MainMenu", Scene);
     }
 
     [Fact]
@@ -248,6 +247,8 @@ public class MenuTests : GameTest
         Assert.True(fade.parameters.ContainsKey("FadeOut"));
         Assert.Equal("LEVEL 2", Scene);
         Assert.NotNull(Host.Find("Player"));
+        Assert.Contains("Going to scene: LEVEL 2", Log);
+        Assert.Equal("LEVEL 2", Data.scene);
     }
 
     [Fact]

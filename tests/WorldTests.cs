@@ -338,6 +338,10 @@ public class WorldTests : GameTest
         Assert.Equal(200, z.health);  // the spawner's multiplier
         Assert.Equal(("", "1"), (Text("Timer Text"), Text("Level Text")));
         Assert.Equal(2, GameManager.endlessSpawner.currentWave);
+        Run("call Player Damage 100", "wait 1.5");  // the restart destroys the wave's zombie alive
+        Run("wait 3");
+        Assert.Equal(2, GameManager.endlessSpawner.currentWave);
+        Assert.NotNull(Host.Find("Zombie(Clone)"));
     }
 
     [Fact]
