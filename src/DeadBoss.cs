@@ -53,8 +53,6 @@ public class DeadBoss : MonoBehaviour {
             dialog.dialogNum = 0;
             dialog.StartDialog(dieDialog);
             GameManager.control.playerData.bossesKilled++;
-
-            GameManager.control.postProcessing.profile.RemoveSettings<ChromaticAberration>();
         }
 
         transform.GetChild(0).GetComponent<Animator>().SetTrigger("Die");
@@ -73,6 +71,9 @@ public class DeadBoss : MonoBehaviour {
         }
 
         Debug.Log("The boss has died.");
+
+        if (murder)
+            GameManager.control.postProcessing.profile.RemoveSettings<ChromaticAberration>();
 
         dialog.StopDialog(true);
 

@@ -161,7 +161,6 @@ public class DialogGenerator : ObjectPos {
                     dialogNum = 0;
                     GameManager.gui.CloseDialogAnswers();
                     pressed = false;
-                    StopDialog();
                 } else {
                     if (currentDialog.doAction)
                         action.Invoke();

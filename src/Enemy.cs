@@ -328,8 +328,8 @@ public class Enemy : Entity
             var laser = Instantiate(attack.prefab, transform.position, Quaternion.identity).GetComponent<LineRenderer>(); // Instantiate prefab and get the Linerenderer it comes with
 
             laser.SetPosition(0, shot.position); // Set the first point to the end of the enemy's arm
-            laser.SetPosition(1, shot.position+ (transform.position - GameManager.control.player.transform.position * 5)); // Set the second point to up to 5 times
-            RaycastHit2D[] hits = Physics2D.RaycastAll(transform.position, transform.position - GameManager.control.player.transform.position, 5, layerMask);
+            laser.SetPosition(1, shot.position+ (GameManager.control.player.transform.position - transform.position) * 5); // Set the second point to up to 5 times
+            RaycastHit2D[] hits = Physics2D.RaycastAll(transform.position, GameManager.control.player.transform.position - transform.position, 5, layerMask);
             foreach (var hit in hits)
             {
                 if (hit.collider.tag == "Player") // Damage player when hit

@@ -123,6 +123,8 @@ public class WorldTests : GameTest
         Assert.True(Get<Door>("Door Plain").open);
         Assert.True(Said("Bless you!"));
         Assert.Equal("", Text("Answer 1"));
+        Run("wait 3");
+        Assert.Contains("Started save from end of dialog", Log);
     }
 
     [Fact]
@@ -201,6 +203,10 @@ public class WorldTests : GameTest
         Run("wait 3.5");
         Assert.Equal(n + 1, GameManager.control.enemies);
         Assert.NotNull(Host.Find("Rat(Clone)"));
+        int health = Data.health;
+        Zombie(0.9f, 0, 1, 2, 3, 4).Damage(1000);  // dying, it fires the Beam
+        Run("wait 0.1");
+        Assert.True(Data.health < health);
     }
 
     [Fact]
@@ -319,8 +325,11 @@ public class WorldTests : GameTest
         Assert.Equal(1, Data.bossesKilled);
         Assert.True(Said("Why...?"));
         Assert.Equal("Boss Death", Src("Dead Boss").clip.name);
+        var profile = GameManager.control.postProcessing.profile;
+        Assert.True(profile.TryGetSettings<UnityEngine.Rendering.PostProcessing.ChromaticAberration>(out _));
         Run("wait 6");
         Assert.Contains("The boss has died.", Log);
+        Assert.False(profile.TryGetSettings<UnityEngine.Rendering.PostProcessing.ChromaticAberration>(out _));
         Assert.True(Get<SpriteRenderer>("Dead Boss").color.a < 0.05f);
         Assert.Contains("Started save from dying boss", Log);
     }
