@@ -232,13 +232,13 @@ public static class Scenes
         gm.entityPrefabs = new[] { bp, barrel };
 
         var crate = Pre("Crate", "Throwable", Use); Sr(crate); Body(crate, 1, 5); Box(crate, 1, 1, 0.5f); Box(crate, 2.5f, 4, -1, true);
-        var th = crate.AddComponent<Throwable>(); th.sprites = Sprites("Crate"); th.instantiated = true;
+        var th = crate.AddComponent<Throwable>(); th.sprites = Sprites("Crate"); th.instantiated = true; th.id = 1;
         var cs = crate.AddComponent<CollisionSound>();  // adds AudioSource
         cs.threshold = 2; cs.hitSound = A("Crate Hit"); cs.slideSound = A("Crate Slide"); cs.hitPrefab = dust; cs.slidePrefab = scrape; cs.slideChance = 0.2f;
         gm.throwablePrefabs = new[] { crate };
         var chair = Pre("Chair"); Sr(chair);
         var cp = chair.AddComponent<ObjectPos>(); cp.instantiated = true;
-        gm.objectPrefabs = new[] { chair };
+        gm.objectPrefabs = new[] { chair, crate };
         var sign = Pre("Sign", null, Trig); Sr(sign); Box(sign, 3, 2, 1, true);
         Talker(sign, Br("", "Keep out!")).useTrigger = true;
         gm.dialogPrefabs = new[] { sign };

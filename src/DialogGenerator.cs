@@ -57,7 +57,8 @@ public class DialogGenerator : ObjectPos {
             return;
         }
 
-        currentDialog = dialog;
+        if (!loaded)
+            currentDialog = dialog;
 
         if (talkOnStart)
             StartDialog(dialog);

@@ -19,5 +19,7 @@ public class Throwable : ObjectPos
             Destroy(gameObject);
             return;
         }
+
+        base.Start();
     }
 }

@@ -60,9 +60,15 @@ public class MenuTests : GameTest
         NewGame();
         TakeKey();
         Walk(1);  // the bump opens Door Locked with the key, which saves
+        Host.Find("Crate").transform.position = new Vector3(30, 0.5f);
+        Host.Find("Player").transform.position = new Vector3(44, 0);
+        Run("wait 0.1", "press Use", "wait 4", "press 1", "wait 3");  // the dialog's end saves
+        Assert.Contains("Started save from end of dialog", Log);
         float x = Saved().playerData.playerX;
         Restart();
         Run("call GameManager Load False", "wait 0.5");
+        Assert.Equal(new[] { "Bless you!" }, Get<DialogGenerator>("Old Man").currentDialog.dialog);
+        Assert.Equal(30, Host.Find("Crate(Clone)").transform.position.x, 1);
         Assert.Equal("LEVEL TUTORIAL", Scene);
         Assert.Equal(x, PlayerX, 2);
         Assert.Equal(0, Data.keys);
