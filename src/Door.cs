@@ -48,7 +48,7 @@ public class Door : ObjectPos {
                 open = true;
                 onOpen.Invoke();
 
-            } else if (locked == false || (GameManager.control.playerData.keys > 0 && special == false) || (GameManager.control.playerData.specialKeys > 0 && special == true)) {
+            } else if (!enemy && (locked == false || (GameManager.control.playerData.keys > 0 && special == false) || (GameManager.control.playerData.specialKeys > 0 && special == true))) {
                 if (locked == true) {
                     open = true;
                     if (special) {

@@ -451,7 +451,7 @@ public class Enemy : Entity
             if (collision.collider.GetComponent<Door>() != null)
             {
                 Door door = collision.collider.GetComponent<Door>();
-                door.Open(false);
+                door.Open(true);
             }
         }
     }

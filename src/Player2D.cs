@@ -441,7 +441,7 @@ public class Player2D : MonoBehaviour
         {
             int amount = GameManager.control.playerData.ammo[GameManager.control.playerData.gun] >= gun.ammoPerClip
                 ? gun.ammoPerClip - GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun]
-                : GameManager.control.playerData.ammo[GameManager.control.playerData.gun] - GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun];
+                : Mathf.Min(gun.ammoPerClip - GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun], GameManager.control.playerData.ammo[GameManager.control.playerData.gun]);
                 
             if (gun.clipPrefab != null)
             {
@@ -486,7 +486,7 @@ public class Player2D : MonoBehaviour
             {
                 amount = GameManager.control.playerData.ammo[GameManager.control.playerData.gun] >= gun.ammoPerClip
                     ? gun.ammoPerClip - GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun]
-                    : GameManager.control.playerData.ammo[GameManager.control.playerData.gun] - GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun];
+                    : Mathf.Min(gun.ammoPerClip - GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun], GameManager.control.playerData.ammo[GameManager.control.playerData.gun]);
             }
             
             for (int i = 0; i < gun.reloadTime / Time.deltaTime; i++)
@@ -505,7 +505,7 @@ public class Player2D : MonoBehaviour
 
     public void Damage(int damage)
     {
-        if (GameManager.control.playerData.health < 0)
+        if (GameManager.control.playerData.health <= 0)
         {
             return;
         }
@@ -991,29 +991,29 @@ public class Player2D : MonoBehaviour
             if (collision.relativeVelocity.magnitude > 0.5)
             {
                 Door door = collision.collider.GetComponent<Door>();
-                if (door.locked && GameManager.control.playerData.keys < 1 && !openableDoor.special || openableDoor.locked && GameManager.control.playerData.specialKeys < 1 && openableDoor.special)
+                if (door.locked && GameManager.control.playerData.keys < 1 && !door.special || door.locked && GameManager.control.playerData.specialKeys < 1 && door.special)
                 {
-                    GameObject textEffect = Instantiate(textPrefab, openableDoor.transform.position + new Vector3(0, 3), openableDoor.transform.rotation);
+                    GameObject textEffect = Instantiate(textPrefab, door.transform.position + new Vector3(0, 3), door.transform.rotation);
                     textEffect.transform.GetChild(0).GetChild(0).GetComponent<TextMeshProUGUI>().text = "It's locked.";
                     textEffect.GetComponentInChildren<Animator>().SetTrigger("Fade Out");
                     Destroy(textEffect, 6f);
                 }
                 else if (door.disabled)
                 {
-                    GameObject textEffect = Instantiate(textPrefab, openableDoor.transform.position + new Vector3(0, 3), openableDoor.transform.rotation);
+                    GameObject textEffect = Instantiate(textPrefab, door.transform.position + new Vector3(0, 3), door.transform.rotation);
                     textEffect.transform.GetChild(0).GetChild(0).GetComponent<TextMeshProUGUI>().text = "It's blocked from the other side.";
                     textEffect.GetComponentInChildren<Animator>().SetTrigger("Fade Out");
                     Destroy(textEffect, 6f);
                 }
                 else if (door.requireDeadBoss && GameManager.control.bosses > 0)
                 {
-                    GameObject textEffect = Instantiate(textPrefab, openableDoor.transform.position + new Vector3(0, 3), openableDoor.transform.rotation);
+                    GameObject textEffect = Instantiate(textPrefab, door.transform.position + new Vector3(0, 3), door.transform.rotation);
                     textEffect.transform.GetChild(0).GetChild(0).GetComponent<TextMeshProUGUI>().text = "Kill the boss first.";
                     textEffect.GetComponentInChildren<Animator>().SetTrigger("Fade Out");
                     Destroy(textEffect, 6f);
                 }
                 
-                openableDoor.Open(false);
+                door.Open(false);
                 openableDoor = null;
                 delay = Time.time + 0.5f;
             }

@@ -118,6 +118,9 @@ public class PlayerTests : GameTest
         Run("press Reload", "wait 1.5");
         Assert.Equal(8, Data.ammoInClip[0]);
         Assert.Equal(12, Data.ammo[0]);
+        Arm(0, 2, 5);  // less in reserve than the clip lacks
+        Run("press Reload", "wait 1.5");
+        Assert.Equal((7, 0), (Data.ammoInClip[0], Data.ammo[0]));
     }
 
     [Fact]
@@ -180,6 +183,8 @@ public class PlayerTests : GameTest
         At(0, 33);
         Run("wait 3");
         Assert.InRange(Data.health, 40, 50);  // landing at about 25 units/s
+        Run($"call Player Damage {Data.health}", "call Player Damage 10", "wait 0.1");  // a hit during the death
+        Assert.Single(Log.Split("Analytics: Die").Skip(1));
     }
 
     [Fact]
@@ -416,6 +421,9 @@ public class PlayerTests : GameTest
         Run("wait 3");
         Assert.Equal(6, Data.ammoInClip[1]);
         Assert.Equal("Shotgun Reload End", Sound(0));
+        Arm(1, 4, 1);
+        Run("press Reload", "wait 2");
+        Assert.Equal((5, 0), (Data.ammoInClip[1], Data.ammo[1]));
     }
 
     [Fact]

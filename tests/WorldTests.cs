@@ -12,7 +12,8 @@ public class WorldTests : GameTest
 {
     static GameObject P => Host.Find("Player");
     static void At(float x, float y = 0) => P.transform.position = new Vector3(x, y);
-    static bool Said(string s) => Host.Objects.Any(o => o.GetComponent<SpeechBubble>()?.text.text == s);
+    static int Says(string s) => Host.Objects.Count(o => o.GetComponent<SpeechBubble>()?.text.text == s);
+    static bool Said(string s) => Says(s) > 0;
     static string Text(string name) => Get<TextMeshProUGUI>(name).text;
     static AudioSource Src(string name, int i = 0) => Host.Find(name).GetComponents<AudioSource>()[i];
     static int Alive(string name) => Host.Objects.Count(o => o.name == name && !o.GetComponent<Enemy>().dead);
@@ -45,6 +46,10 @@ public class WorldTests : GameTest
     {
         NewGame();
         var door = Get<Door>("Door Locked");
+        Run("axis Horizontal 1", "wait 1.5", "axis Horizontal -1", "wait 0.1", "axis Horizontal 1", "wait 0.8", "axis Horizontal 0");
+        Assert.Equal(2, Says("It's locked."));  // two bumps, still in its trigger
+        At(0);
+        Run("wait 0.1");
         At(8.5f);
         Run("wait 0.1", "press Use");
         Assert.True(Said("It's Locked."));
@@ -101,9 +106,18 @@ public class WorldTests : GameTest
     {
         NewGame();
         At(-33);
-        Get<Enemy>("Zombie").cooldown = 600;
+        var cell = Get<Door>("Door Cell");
+        cell.locked = true;
+        Data.keys = 1;
+        var z = Get<Enemy>("Zombie");
+        z.cooldown = 600;
         Run("wait 3");
-        Assert.True(Get<Door>("Door Cell").open);
+        Assert.False(cell.open);  // an enemy spends no key
+        Assert.Equal(1, Data.keys);
+        cell.locked = false;
+        z.transform.position += Vector3.left * 2;
+        Run("wait 3");
+        Assert.True(cell.open);
     }
 
     // ---- 20 Interact and dialog ----
