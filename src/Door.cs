@@ -51,6 +51,7 @@ public class Door : ObjectPos {
             } else if (!enemy && (locked == false || (GameManager.control.playerData.keys > 0 && special == false) || (GameManager.control.playerData.specialKeys > 0 && special == true))) {
                 if (locked == true) {
                     open = true;
+                    locked = false;
                     if (special) {
                         GameManager.control.playerData.specialKeys--;
                         GameManager.control.Save(false);
@@ -88,7 +89,7 @@ public class Door : ObjectPos {
         audioSource.Play();
 
         foreach (Collider2D col in GetComponents<Collider2D>()) { col.enabled = true; }
-        dark.SetActive(false);
+        dark.SetActive(true);
         GetComponent<SpriteRenderer>().sortingLayerName = "Foreground";
         GetComponent<SpriteRenderer>().sprite = sprites[0];
         open = false;

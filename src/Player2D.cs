@@ -105,7 +105,7 @@ public class Player2D : MonoBehaviour
 
         if (Input.GetButtonDown("Use") && pickups.Count > 0 && delay < Time.time)
         {
-            for (int i = 0; i < pickups.Count; i++)
+            for (int i = pickups.Count - 1; i >= 0; i--)
             {
                 Use(pickups[i]);
             }
@@ -147,7 +147,7 @@ public class Player2D : MonoBehaviour
 
         else if (Input.GetButtonDown("Use") && interactions.Count > 0 && delay < Time.time)
         {
-            for (int i = 0; i < interactions.Count; i++)
+            for (int i = interactions.Count - 1; i >= 0; i--)
             {
                 Interact(interactions[i]);
             }
@@ -156,7 +156,7 @@ public class Player2D : MonoBehaviour
         }
         else if (Input.GetButtonDown("Use") && notes.Count > 0 && delay < Time.time)
         {
-            for (int i = 0; i < notes.Count; i++)
+            for (int i = notes.Count - 1; i >= 0; i--)
             {
                 Read(notes[i]);
             }

@@ -1,7 +1,7 @@
 /*
  * Predicts a projectile's arc under Physics2D.gravity and writes it into a LineRenderer. Each step
  * moves segmentScale world units along the current velocity and adds gravity for that step's time.
- * The next point is stored only when a raycast over that step hits nothing in mask.
+ * The next point is stored when a raycast over that step hits nothing in mask; a hit ends the line there.
  */
 using UnityEngine;
 
@@ -35,6 +35,13 @@ public class TrajectorySimulation : MonoBehaviour
             {
                 // We didn't hit anything, store the next point
                 segments[i] = segments[i - 1] + segVelocity * segTime;
+            }
+            else
+            {
+                // We hit something: the line ends at the hit point
+                segments[i] = hit.point;
+                segmentCount = i + 1;
+                break;
             }
         }
 

@@ -617,7 +617,7 @@ public class WorldTests : GameTest
     }
 
     [Fact]
-    public void PhysicsCastFollowsGravityAndStopsStoringAtHits()
+    public void PhysicsCastFollowsGravityAndEndsAtAHit()
     {
         NewGame();
         var line = new GameObject("Sight").AddComponent<LineRenderer>();
@@ -625,7 +625,9 @@ public class WorldTests : GameTest
         Assert.Equal(new Vector3(0, 5), line.GetPosition(0));
         Assert.Equal(1, line.GetPosition(1).x, 3);
         Assert.InRange(line.GetPosition(1).y, -240.3f, -240.2f);
-        TrajectorySimulation.PhysicsCast(new Vector2(0, 0.5f), Vector2.right, 10, line, 2, 1 << 8);
-        Assert.Equal(Vector3.zero, line.GetPosition(1));
+        TrajectorySimulation.PhysicsCast(new Vector2(5, 0.5f), Vector2.right, 10, line, 3, 1 << 8);
+        Assert.Equal(2, line.positionCount);  // the line ends where it meets the ground
+        Assert.Equal(5, line.GetPosition(1).x, 2);
+        Assert.Equal(0, line.GetPosition(1).y, 2);
     }
 }
