@@ -30,7 +30,7 @@ public class Bullet : MonoBehaviour {
 
             CheckCollisions(hit);
 
-            if (GameManager.Chance(player.gun.continueChance) && continues <= player.gun.maxContinues) {
+            if (GameManager.Chance(player.gun.continueChance) && continues < player.gun.maxContinues) {
                 continues++;
             } else {
                 GetComponent<SpriteRenderer>().color = Color.clear;
@@ -51,7 +51,7 @@ public class Bullet : MonoBehaviour {
 
                 CheckCollisions(hit);
 
-                if (GameManager.Chance(player.gun.continueChance) && continues <= player.gun.maxContinues) {
+                if (GameManager.Chance(player.gun.continueChance) && continues < player.gun.maxContinues) {
                     continues++;
                 } else {
                     GetComponent<SpriteRenderer>().color = Color.clear;

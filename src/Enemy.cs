@@ -113,7 +113,7 @@ public class Enemy : Entity
             if (attackDelay + 3 < Time.time)
             {
                 EnemyAttack at = attacks[Random.Range(0, attacks.Length)];
-                if (at.type == AttackType.Projectile)
+                if (at.type == AttackType.Projectile || at.type == AttackType.Laser)
                 {
                     StartCoroutine(Attack(at));
                     attackDelay = Time.time+at.delayAmount;
@@ -124,7 +124,7 @@ public class Enemy : Entity
             if (GameManager.control.player.transform.position.y - transform.position.y > 3f || GameManager.control.player.transform.position.y - transform.position.y < -3f)
             {
                 // Find path if player is above or below entity
-                if (Physics2D.Raycast(transform.position, Vector2.down, (int)layerMask).collider.tag != "Player")
+                if (Physics2D.Raycast(transform.position, Vector2.down, 1000, layerMask).collider?.tag != "Player")
                 {
                     float rightDist = Physics2D.Raycast(transform.position + raycastOffset, Vector2.right, 1000, pathMask).distance;
                     float leftDist = Physics2D.Raycast(transform.position + raycastOffset, Vector2.left, 1000, pathMask).distance;
@@ -224,7 +224,7 @@ public class Enemy : Entity
             transform.localScale = new Vector3(-1f, 1f, 1f);
         }
         Debug.DrawLine(transform.position + raycastOffset, transform.position + raycastOffset + (direction * Mathf.Abs(idleInput * idleMult)), Color.cyan);
-        rb.velocity = idleInput * speed * idleMult; // Set velocity
+        rb.velocity = idleInput * speed * idleMult + new Vector2(0, rb.velocity.y); // Set velocity, keeping the fall
     }
 
     IEnumerator Attack(EnemyAttack attack, bool doAnim = true) // Coroutine for the attack
@@ -267,7 +267,7 @@ public class Enemy : Entity
             var bullet = Instantiate(attack.prefab, shot.position, Quaternion.identity);
             float AngleRad = Mathf.Atan2(shotDirection.x - shot.transform.position.x, shotDirection.y - shot.transform.position.y);
             float AngleDeg = (180 / Mathf.PI) * AngleRad;
-            bullet.transform.rotation = Quaternion.Euler(0, 0, AngleDeg);
+            bullet.transform.rotation = Quaternion.Euler(0, 0, -AngleDeg);
             bullet.GetComponent<Rigidbody2D>().AddRelativeForce(new Vector2(0, attack.speed), ForceMode2D.Impulse);
             bullet.GetComponent<EnemyBullet>().damage = (int)(attack.damage * damage);
         }
@@ -283,7 +283,7 @@ public class Enemy : Entity
 
             Vector2 normal = hit.normal; // Used to make prefab point away from the ground
 
-            Instantiate(attack.prefab, transform.position, Quaternion.Euler(normal)); // Instantiate prefab
+            Instantiate(attack.prefab, transform.position, Quaternion.LookRotation(Vector3.forward, normal)); // Instantiate prefab
 
             RaycastHit2D[] hits = Physics2D.RaycastAll(transform.position + (Vector3)normal*0.1f, Vector3.ProjectOnPlane(Vector2.right, normal), 3,  (int)layerMask); // Raycast using the normal of the enemy to cast away from the ground
             Debug.DrawRay(transform.position + (Vector3)normal * 0.1f + Vector3.left * 3, Vector3.ProjectOnPlane(Vector2.right, normal) * 6, Color.green, 3); // Draw line to show the raycast
@@ -345,7 +345,7 @@ public class Enemy : Entity
 
     public void Damage(int amount)
     {
-        PlaySound(hurtSound[Random.Range(0, hurtSound.Length - 1)]); // Play hurt sound
+        PlaySound(hurtSound[Random.Range(0, hurtSound.Length)]); // Play hurt sound
         anim.SetTrigger("Damage"); // Animate entity
         base.Damage(amount);
     }
@@ -380,7 +380,7 @@ public class Enemy : Entity
         float dropChance = ((float)id / (float)(GameManager.control.enemyPrefabs.Length-1))/2;
         if (GameManager.control.endlessMode && GameManager.Chance(dropChance)) // Chance to spawn item, dependant on what enemy type it is
         {
-            Instantiate(GameManager.control.endlessModeItemPrefabs[Random.Range(0, GameManager.control.endlessModeItemPrefabs.Length-1)], transform.position, Quaternion.identity);
+            Instantiate(GameManager.control.endlessModeItemPrefabs[Random.Range(0, GameManager.control.endlessModeItemPrefabs.Length)], transform.position, Quaternion.identity);
             Debug.Log("Enemy dropped something");
         }
 

@@ -47,6 +47,7 @@ public class EnemyBullet : MonoBehaviour
             }
         }
         Debug.DrawLine(transform.position, transform.position + transform.rotation * Vector2.up * 0.1f); // Draw a lines for the raycasts to visualise
+        lastPos = transform.position;
     }
 
     public void Die()

@@ -25,8 +25,8 @@ public class Explosion : MonoBehaviour
             if (collider.GetComponent<Rigidbody2D>() != null)
                 collider.attachedRigidbody.AddExplosionForce(explosionForce, transform.position, explosionRadius);
             int damageDone = (int)(damage - (damageDissapation.Evaluate(Vector2.Distance(transform.position, collider.transform.position) / explosionRadius) * damage));
-            if (damage <= 0)
-                return;
+            if (damageDone <= 0)
+                continue;
             switch (collider.tag)
             {
                 case "Enemy":

@@ -1,7 +1,8 @@
 /*
  * Runs endless waves. When GameManager reports no enemies and no countdown is running, Wave counts
  * down min(2*wave, 15) seconds on the GUI timer. Spawn then places currentWave enemies at random
- * child EnemySpawners within 25 units of the player, and the wave number rises.
+ * child EnemySpawners within 25 units of the player (at any of them when none is that near; with no
+ * spawners nothing is placed), and the wave number rises.
  */
 using System.Collections;
 using UnityEngine;
@@ -46,10 +47,11 @@ public class WaveSpawner : MonoBehaviour
     void Spawn()
     {
         int count = spawners.Length;
-        for(int i = 0; i < currentWave; i++)
+        bool near = System.Array.Exists(spawners, s => Vector3.Distance(s.transform.position, GameManager.control.player.transform.position) < 25);
+        for(int i = 0; i < currentWave && count > 0; i++)
         {
             int r = Random.Range(0, count);
-            if(Vector3.Distance(spawners[r].transform.position, GameManager.control.player.transform.position) < 25)
+            if(!near || Vector3.Distance(spawners[r].transform.position, GameManager.control.player.transform.position) < 25)
             {
                 // The enemy index runs from 0 to currentWave/2 - 1, clamped to the prefab list;
                 // wave 5 picks 0 or 1.

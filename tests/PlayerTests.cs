@@ -406,7 +406,7 @@ public class PlayerTests : GameTest
         Assert.Equal(200 - 125, boss.health);
         sniper.continueChance = 1;
         Run("press Fire1", "wait 0.5");
-        Assert.Equal(75 - 4 * 125, boss.health);  // the hit plus maxContinues + 1 more
+        Assert.Equal(75 - 3 * 125, boss.health);  // the hit plus maxContinues more
         Assert.True(boss.dead);
     }
 

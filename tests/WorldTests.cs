@@ -175,6 +175,9 @@ public class WorldTests : GameTest
         Run("wait 1");
         var z = Get<Enemy>("Zombie");
         Assert.InRange(z.transform.position.x, -50.5f, -39.5f);
+        z.transform.position = new Vector3(-45, 5);
+        Run("wait 1.5");
+        Assert.True(z.transform.position.y < 0.5f);  // idling, it falls
         z.transform.position = new Vector3(-45, 0);
         Zombie(6, 0);
         Run("wait 0.1");
@@ -240,6 +243,16 @@ public class WorldTests : GameTest
         Assert.Equal(1, z.rb.gravityScale);
     }
 
+    [Fact]
+    public void BeamFiresAtRange()
+    {
+        NewGame();
+        Zombie(3, 4).attackDelay = -10;
+        Run("wait 0.5");
+        Assert.NotNull(Host.Find("Enemy Laser(Clone)"));
+        Assert.Equal(80, Data.health);
+    }
+
     // ---- 26 Enemy hurt and death ----
     [Fact]
     public void EnemyHurtsShowsHealthAndDiesAttacking()
@@ -249,7 +262,7 @@ public class WorldTests : GameTest
         int n = GameManager.control.enemies;
         z.Damage(40);
         Run("wait 0.05");
-        Assert.Equal("Zombie Hurt 1", z.audioSources[2].clip.name);
+        Assert.StartsWith("Zombie Hurt", z.audioSources[2].clip.name);
         Assert.Equal(0.6f, z.GetComponentsInChildren<SpriteRenderer>().First(r => r.name == "Health Bar(Clone)").size.x, 3);
         z.Damage(60);
         Assert.True(z.dead);
@@ -274,7 +287,7 @@ public class WorldTests : GameTest
         z.id = 2;
         z.Damage(500);
         Assert.Contains("Enemy dropped something", Log);
-        Assert.True(Host.Find("Ammo Crate(Clone)") || Host.Find("Bandage(Clone)"));
+        Assert.True(Host.Find("Ammo Crate(Clone)") || Host.Find("Bandage(Clone)") || Host.Find("First Aid Kit(Clone)"));
     }
 
     // ---- 27 Enemy bullets ----
@@ -283,13 +296,18 @@ public class WorldTests : GameTest
     {
         NewGame();
         Run("wait 3");
-        Zombie(6, 0);
-        Run("wait 0.4");
-        var b = Host.Find("Enemy Bullet(Clone)");
-        Assert.NotNull(b);
+        var z = Zombie(-6, 0);  // the player on its right
+        z.cooldown = 600;
+        GameObject b = null;
+        for (int i = 0; i < 50 && !b; i++) { Run("wait 0.02"); b = Host.Find("Enemy Bullet(Clone)"); }
+        Assert.True(Vector3.Angle(b.GetComponent<Rigidbody2D>().velocity, z.shotDirection - z.shot.position) < 10);  // launched at shotDirection
+        Vector3 start = b.transform.position;
         Run("wait 0.2");
         Vector2 to = P.transform.position - b.transform.position;
         Assert.True(Vector3.Angle(b.transform.right, to) < 30);
+        var post = new GameObject("Post") { layer = 8 };  // across the way already flown
+        post.transform.position = start;
+        post.AddComponent<BoxCollider2D>().size = new Vector2(0.1f, 0.1f);
         Run("wait 1");
         Assert.Equal(95, Data.health);
         Assert.True(b == null);
@@ -377,6 +395,15 @@ public class WorldTests : GameTest
         Assert.Equal(("[4]", "2"), (Text("Timer Text"), Text("Level Text")));
         Run("wait 4");
         Assert.Equal(2, Alive("Zombie(Clone)"));
+    }
+
+    [Fact]
+    public void WaveSpawnsAtAFarSpawnerWhenNoneIsNear()
+    {
+        Endless();
+        foreach (var s in Host.Objects.Where(o => o.GetComponent<EnemySpawner>())) s.transform.position *= 3;
+        Run("wait 1");
+        Assert.NotNull(Host.Find("Zombie(Clone)"));
     }
 
     // ---- 32 Destroyables and explosions ----
