@@ -17,7 +17,7 @@ public class CollisionSound : MonoBehaviour {
 
             foreach (ContactPoint2D hit in collision.contacts) {
                 if (collision.collider.GetComponent<Rigidbody2D>() == null && GameManager.Chance(slideChance) && slidePrefab != null) {
-                    Instantiate(slidePrefab, hit.point, Quaternion.Euler(hit.normal), transform);
+                    Instantiate(slidePrefab, hit.point, Quaternion.LookRotation(Vector3.forward, hit.normal), transform);
                 }
             }
 
@@ -35,7 +35,7 @@ public class CollisionSound : MonoBehaviour {
 
             foreach (ContactPoint2D hit in collision.contacts) {
                 if (hitPrefab != null) {
-                    Instantiate(hitPrefab, hit.point, Quaternion.Euler(hit.normal));
+                    Instantiate(hitPrefab, hit.point, Quaternion.LookRotation(Vector3.forward, hit.normal));
                 }
             }
 

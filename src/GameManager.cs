@@ -178,6 +178,7 @@ public class GameManager : MonoBehaviour
     public Melee[] melees;
     public Difficulty[] difficulties;
     public Difficulty difficulty;
+    int chosenDifficulty = -1; // The entry difficulty was last copied from
 
     public int enemies;
     public int bosses;
@@ -556,7 +557,12 @@ public class GameManager : MonoBehaviour
 
         Debug.Log("Set ambient brightness to " + settings.ambientBrightness);
 
-        difficulty = difficulties[settings.difficulty];
+        //A copy, so the dynamic difficulty changes it and not the entry; it is kept until another entry is chosen
+        if (settings.difficulty != chosenDifficulty)
+        {
+            chosenDifficulty = settings.difficulty;
+            difficulty = JsonUtility.FromJson<Difficulty>(JsonUtility.ToJson(difficulties[settings.difficulty]));
+        }
 
         Vignette vignette;
         postProcessing.profile.TryGetSettings(out vignette);

@@ -19,6 +19,9 @@ public class Noise : MonoBehaviour
 
     void FixedUpdate()
     {
+        transform.position -= new Vector3(lastShake.x * positionShakeAmount.x, lastShake.y * positionShakeAmount.y, lastShake.z * positionShakeAmount.z);
+        transform.rotation *= Quaternion.Inverse(Quaternion.Euler(lastShake.x * rotationShakeAmount.x, lastShake.y * rotationShakeAmount.y, lastShake.z * rotationShakeAmount.z));
+
         shake.x = Mathf.PerlinNoise(Time.time * 5, shakeOffset.x) / 2 * GameManager.control.screenShake;
         shake.y = Mathf.PerlinNoise(Time.time * 5, shakeOffset.y) / 2 * GameManager.control.screenShake;
         shake.z = Mathf.PerlinNoise(Time.time * 5, shakeOffset.z) / 2 * GameManager.control.screenShake;

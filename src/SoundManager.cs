@@ -14,6 +14,7 @@ public class SoundManager : MonoBehaviour
     // Audio
     public static SoundManager sound;
     private AudioSource audioSource;
+    private float volume; // The full volume each fade returns to
     public List<AudioClip> clips = new List<AudioClip>();
     public int soundIndex;
     public AudioMixerSnapshot outsideSnapshot;
@@ -35,6 +36,7 @@ public class SoundManager : MonoBehaviour
         }
 
         audioSource = GetComponent<AudioSource>();
+        volume = audioSource.volume;
     }
 
     public IEnumerator UpdateSound(int sound)
@@ -45,13 +47,15 @@ public class SoundManager : MonoBehaviour
         {
             soundIndex = sound;
             
-            float initialVolume = audioSource.volume;
+            float initialVolume = volume;
             // Example: volume 1 steps through 1.0, 0.9 and on to about 0, eleven steps of 0.05 s;
-            // the fade-in climbs back in steps of 0.1 to the starting volume.
-            for (float i = initialVolume; i > -0.05; i -= 0.1f)
+            // the fade-in climbs back in steps of 0.1 to the full volume. A fade that a newer index
+            // replaces stops where it is, and the newer one goes on from there.
+            for (float i = audioSource.volume; i > -0.05; i -= 0.1f)
             {
                 audioSource.volume = i;
                 yield return new WaitForSeconds(0.05f);
+                if (soundIndex != sound) yield break;
             }
 
             audioSource.Stop();
@@ -62,6 +66,7 @@ public class SoundManager : MonoBehaviour
             {
                 audioSource.volume = i;
                 yield return new WaitForSeconds(0.05f);
+                if (soundIndex != sound) yield break;
             }
         }
     }

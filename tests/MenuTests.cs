@@ -119,6 +119,7 @@ public class MenuTests : GameTest
         Die();
         Assert.Equal(0.5f, Gm.difficulty.enemyDamageMultiplier);
         Assert.Equal(1.2f, Gm.difficulty.playerSpeedMultiplier);
+        Assert.Equal(1, Gm.difficulties[1].enemyDamageMultiplier);  // the Normal entry keeps its values
     }
 
     [Fact]

@@ -511,6 +511,12 @@ public class WorldTests : GameTest
         Run("wait 1.5");
         Assert.Equal((1, "Outside Ambience", "Outside"), (sm.soundIndex, a.clip.name, sm.mixer.activeSnapshot.name));
         Assert.Equal(22000, sm.mixer.parameters["Master Cutoff Freq"]);
+        At(-10);
+        Run("wait 1");  // leaving while it fades back in
+        At(-14);
+        Run("wait 1.5");
+        Assert.Equal("Outside Ambience", a.clip.name);
+        Assert.Equal(1, a.volume, 2);
     }
 
     [Fact]
@@ -542,6 +548,9 @@ public class WorldTests : GameTest
         NewGame();
         Run("wait 0.5");
         Assert.Equal(new Vector3(2.5f, 4, 0), Host.Find("Pixel Sign").transform.position);  // RoundPos
+        Get<RoundPos>("Pixel Sign").offset = new Vector3(0.3f, 0, 0);
+        Run("wait 0.5");
+        Assert.Equal(2.3f, Host.Find("Pixel Sign").transform.position.x, 3);  // on the grid plus the offset, and it stays
         Assert.Equal(new Vector2(4, 1), Get<SpriteRenderer>("Banner Trim").size);  // TiledChild
         Assert.Equal(new Vector2(6, 4), Get<MeshRenderer>("Waterfall").material.textureScales["_MainTex"]);  // TextureScaleChange
         Assert.Equal(Mathf.Round(Time.time) * 6 % 360, Host.Find("Clock").transform.rotation.eulerAngles.z, 2);  // Turn
@@ -584,6 +593,9 @@ public class WorldTests : GameTest
         P.GetComponent<Player2D>().Damage(10);
         Run("wait 0.1");
         Assert.NotEqual(Vector3.zero, shake.position);
+        Run("wait 1.5");  // the shake has died down
+        Assert.Equal(Vector3.zero, shake.position);
+        Assert.True(Vector3.Angle(shake.right, Vector3.right) < 0.1f);
     }
 
     [Fact]

@@ -136,9 +136,9 @@ namespace Menus
         {
             if (value == "Pixel Light Count")
             {
-                // int.Parse throws FormatException for empty or non-numeric text such as "" or
-                // "4a", so neither the setting nor ChangeSettings is reached.
-                GameManager.control.settings.pixelLightCount = int.Parse(inputs[0].text);
+                // Empty or non-numeric text such as "" or "4a" leaves the setting as it is.
+                if (int.TryParse(inputs[0].text, out int count))
+                    GameManager.control.settings.pixelLightCount = count;
             }
             GameManager.control.ChangeSettings();
         }
