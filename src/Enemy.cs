@@ -266,7 +266,7 @@ public class Enemy : Entity
             }
             var bullet = Instantiate(attack.prefab, shot.position, Quaternion.identity);
             float AngleRad = Mathf.Atan2(shotDirection.x - shot.transform.position.x, shotDirection.y - shot.transform.position.y);
-            float AngleDeg = (180 / Mathf.PI) * AngleRad;
+            float AngleDeg = Mathf.Rad2Deg * AngleRad;
             bullet.transform.rotation = Quaternion.Euler(0, 0, -AngleDeg);
             bullet.GetComponent<Rigidbody2D>().AddRelativeForce(new Vector2(0, attack.speed), ForceMode2D.Impulse);
             bullet.GetComponent<EnemyBullet>().damage = (int)(attack.damage * damage);

@@ -22,7 +22,7 @@ public class EnemyArrow : MonoBehaviour
         {
             Vector3 aimPos = col.transform.position - transform.position; // Rotate arrow to look at enemy if present
             float AngleRad = Mathf.Atan2(aimPos.y, aimPos.x);
-            float AngleDeg = (180 / Mathf.PI) * AngleRad;
+            float AngleDeg = Mathf.Rad2Deg * AngleRad;
             transform.rotation = Quaternion.Slerp(lastRot, Quaternion.Euler(0, 0, AngleDeg), 1 * Time.deltaTime);
             sRenderer.enabled = true;
         }

@@ -361,7 +361,7 @@ public class Player2D : MonoBehaviour
         
         Vector2 direction = (Vector2)Camera.main.ScreenToWorldPoint(new Vector3(Input.mousePosition.x/pixelWidthOffset, Input.mousePosition.y/pixelHeightOffset, 1)) - (Vector2)arms.position;
         var angle = Mathf.Atan2(direction.y, direction.x);
-        float angleInDegrees = (180 / Mathf.PI) * angle;
+        float angleInDegrees = Mathf.Rad2Deg * angle;
         
         arms.transform.rotation = Quaternion.Slerp(lastRot, Quaternion.Euler(0,0, angleInDegrees + shotOffset * transform.localScale.x), 0.2f);
         lastRot = arms.transform.rotation;
@@ -841,7 +841,7 @@ public class Player2D : MonoBehaviour
         float pixelHeightOffset = (float)Screen.height / Camera.main.targetTexture.height;
         Vector2 direction = (Vector2)Camera.main.ScreenToWorldPoint(new Vector3(Input.mousePosition.x/pixelWidthOffset, Input.mousePosition.y/pixelHeightOffset, 1)) - (Vector2)arms.position;
         var angle = Mathf.Atan2(direction.y, direction.x);
-        float angleInDegrees = (180 / Mathf.PI) * angle;
+        float angleInDegrees = Mathf.Rad2Deg * angle;
 
         if (!thrower.heavy)
         {
