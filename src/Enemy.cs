@@ -279,13 +279,13 @@ public class Enemy : Entity
                 yield return new WaitForSeconds(attack.animationDelay);
             }
 
-            RaycastHit2D hit = Physics2D.Raycast(transform.position, Vector2.down, 0.1f, (int)layerMask); // Raycast to the ground to make the attack be on the ground
+            RaycastHit2D hit = Physics2D.Raycast(transform.position, Vector2.down, 0.1f, layerMask); // Raycast to the ground to make the attack be on the ground
 
             Vector2 normal = hit.normal; // Used to make prefab point away from the ground
 
             Instantiate(attack.prefab, transform.position, Quaternion.LookRotation(Vector3.forward, normal)); // Instantiate prefab
 
-            RaycastHit2D[] hits = Physics2D.RaycastAll(transform.position + (Vector3)normal*0.1f, Vector3.ProjectOnPlane(Vector2.right, normal), 3,  (int)layerMask); // Raycast using the normal of the enemy to cast away from the ground
+            RaycastHit2D[] hits = Physics2D.RaycastAll(transform.position + (Vector3)normal*0.1f, Vector3.ProjectOnPlane(Vector2.right, normal), 3,  layerMask); // Raycast using the normal of the enemy to cast away from the ground
             Debug.DrawRay(transform.position + (Vector3)normal * 0.1f + Vector3.left * 3, Vector3.ProjectOnPlane(Vector2.right, normal) * 6, Color.green, 3); // Draw line to show the raycast
 
             foreach (var hit2 in hits) // Foreach hit from raycast, hopefully only one hit
@@ -297,7 +297,7 @@ public class Enemy : Entity
                 }
             }
 
-            hits = Physics2D.RaycastAll(transform.position + (Vector3)normal*0.1f, Vector3.ProjectOnPlane(Vector2.left, normal), 3,  (int)layerMask); // Raycast in the other direction
+            hits = Physics2D.RaycastAll(transform.position + (Vector3)normal*0.1f, Vector3.ProjectOnPlane(Vector2.left, normal), 3,  layerMask); // Raycast in the other direction
             foreach (var hit2 in hits) // Foreach hit from raycast, hopefully only one hit
             {
                 if (hit2.collider.tag == "Player")
@@ -377,7 +377,7 @@ public class Enemy : Entity
             col.enabled = false;
         }
 
-        float dropChance = ((float)id / (float)(GameManager.control.enemyPrefabs.Length-1))/2;
+        float dropChance = ((float)id / (GameManager.control.enemyPrefabs.Length-1))/2;
         if (GameManager.control.endlessMode && GameManager.Chance(dropChance)) // Chance to spawn item, dependant on what enemy type it is
         {
             Instantiate(GameManager.control.endlessModeItemPrefabs[Random.Range(0, GameManager.control.endlessModeItemPrefabs.Length)], transform.position, Quaternion.identity);

@@ -242,7 +242,7 @@ public class GameManager : MonoBehaviour
         SceneManager.sceneLoaded += OnLevelLoad;
 
         playerData.scene = SceneManager.GetActiveScene().name;
-        endlessMode = playerData.scene == "LEVEL ENDLESS" ? true : false;
+        endlessMode = playerData.scene == "LEVEL ENDLESS";
     }
 
     void Update()
@@ -473,7 +473,7 @@ public class GameManager : MonoBehaviour
         Time.timeScale = 1;
 
         playerData.scene = scene;
-        endlessMode = scene == "LEVEL ENDLESS" ? true : false;
+        endlessMode = scene == "LEVEL ENDLESS";
 
         Debug.Log("Going to scene: " + scene);
 

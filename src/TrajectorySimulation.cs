@@ -30,7 +30,7 @@ public class TrajectorySimulation : MonoBehaviour
             segVelocity += Physics2D.gravity * mass * segTime;
 
             // Check to see if we're going to hit a physics object
-            var hit = Physics2D.Raycast(segments[i - 1], segVelocity, segmentScale, (int)mask);
+            var hit = Physics2D.Raycast(segments[i - 1], segVelocity, segmentScale, mask);
             if (hit.collider == null)
             {
                 // We didn't hit anything, store the next point

@@ -63,7 +63,7 @@ namespace Menus
             if(value == "Vignette")
             {
                 GameManager.control.settings.vignette = !GameManager.control.settings.vignette;
-                toggles[0].text = GameManager.control.settings.vignette.ToString().ToUpper().ToUpper();
+                toggles[0].text = GameManager.control.settings.vignette.ToString().ToUpper();
             }
             else if (value == "Bloom")
             {
