@@ -18,7 +18,7 @@ public class EnvironmentLoader : MonoBehaviour
             if (objectData.instantiated)
             {
                 ObjectPos objectPos = Instantiate(GameManager.control.objectPrefabs[objectData.id]).GetComponent<ObjectPos>();
-                objectPos.GetComponent<ObjectPos>().Load(objectData);
+                objectPos.Load(objectData);
             }
             else
             {
@@ -63,25 +63,24 @@ public class EnvironmentLoader : MonoBehaviour
 
         for (int i = 0; i < GameManager.control.saveData.itemData.Count; i++)
         {
-            ObjectData it = GameManager.control.saveData.itemData[i];
-            ItemData item = (ItemData)it;
-            Item item2 = new Item();
-            switch (item.type)
+            ItemData itemData = GameManager.control.saveData.itemData[i];
+            Item item = null;
+            switch (itemData.type)
             {
                 case 0:
-                    item2 = Instantiate(GameManager.control.pickupPrefabs[it.id]).GetComponent<Item>();
+                    item = Instantiate(GameManager.control.pickupPrefabs[itemData.id]).GetComponent<Item>();
                     break;
                 case 1:
-                    item2 = Instantiate(GameManager.control.itemPrefabs[it.id]).GetComponent<Item>();
+                    item = Instantiate(GameManager.control.itemPrefabs[itemData.id]).GetComponent<Item>();
                     break;
                 case 2:
-                    item2 = Instantiate(GameManager.control.gunPrefabs[it.id]).GetComponent<Item>();
+                    item = Instantiate(GameManager.control.gunPrefabs[itemData.id]).GetComponent<Item>();
                     break;
                 case 3:
-                    item2 = Instantiate(GameManager.control.meleePrefabs[it.id]).GetComponent<Item>();
+                    item = Instantiate(GameManager.control.meleePrefabs[itemData.id]).GetComponent<Item>();
                     break;
-            };
-            item2.Load(it);
+            }
+            item.Load(itemData);
         }
         Debug.Log("Loaded Items");
 

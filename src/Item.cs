@@ -43,9 +43,7 @@ public class Item : ObjectPos
 
     public override ObjectData Save(ObjectData dataToUse)
     {
-        ItemData dataToCheck = new ItemData();
-
-        dataToCheck = (ItemData)base.Save(dataToCheck);
+        ItemData dataToCheck = (ItemData)base.Save(new ItemData());
 
         dataToCheck.id = id;
 
