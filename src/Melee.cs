@@ -13,7 +13,6 @@ public class Melee
 
     [Header("Hit Settings")]
     public int rayAmount = 8;
-    [Header("Hit Settings")]
     public int rayArk = 90;
     public int damage = 15;
     public float delay = 0.5f;
