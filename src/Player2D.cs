@@ -41,7 +41,7 @@ public class Player2D : MonoBehaviour
     public List<Interactable> interactions;
     public List<Note> notes;
 
-    public Throwable thrower;
+    public Throwable heldThrowable;
     public Throwable throwable;
     public Door openableDoor;
     public float delay;
@@ -173,20 +173,20 @@ public class Player2D : MonoBehaviour
             animation.SetBool("Holding", true);
             animation.SetBool("Heavy", throwable.heavy);
 
-            thrower = throwable;
-            foreach (var col in thrower.GetComponents<Collider2D>())
+            heldThrowable = throwable;
+            foreach (var col in heldThrowable.GetComponents<Collider2D>())
             {
                 col.enabled = false;
             }
-            thrower.GetComponent<Rigidbody2D>().angularVelocity = 0f;
+            heldThrowable.GetComponent<Rigidbody2D>().angularVelocity = 0f;
         }
-        else if (thrower != null)
+        else if (heldThrowable != null)
         {
-            var throwPos = thrower.heavy
+            var throwPos = heldThrowable.heavy
                 ? arms.transform.position + new Vector3(0, 1)
                 : arms.transform.position;
             throwPos.x = transform.position.x;
-            thrower.transform.position = throwPos;
+            heldThrowable.transform.position = throwPos;
             Equip(-1);
 
             if (Input.GetButton("Aim") || GameManager.control.settings.disableClickToAim)
@@ -334,18 +334,18 @@ public class Player2D : MonoBehaviour
             transform.localScale = scale;
         }
 
-        if (thrower == null)
+        if (heldThrowable == null)
         {
             return;
         }
         
-        var throwRb = thrower.GetComponent<Rigidbody2D>();
+        var throwRb = heldThrowable.GetComponent<Rigidbody2D>();
         throwRb.gravityScale = 1;
-        foreach (var col in thrower.GetComponents<Collider2D>())
+        foreach (var col in heldThrowable.GetComponents<Collider2D>())
         {
             col.enabled = true;
         }
-        thrower = null;
+        heldThrowable = null;
     }
 
     private void Aim()
@@ -843,37 +843,37 @@ public class Player2D : MonoBehaviour
         var angle = Mathf.Atan2(direction.y, direction.x);
         float angleInDegrees = Mathf.Rad2Deg * angle;
 
-        if (!thrower.heavy)
+        if (!heldThrowable.heavy)
         {
             arms.transform.rotation = Quaternion.Euler(0,0, angleInDegrees);
-            thrower.transform.rotation = Quaternion.Euler(0,0, angleInDegrees);
+            heldThrowable.transform.rotation = Quaternion.Euler(0,0, angleInDegrees);
         }
         else
         {
             arms.transform.rotation = Quaternion.identity;
-            thrower.transform.rotation = Quaternion.identity;
+            heldThrowable.transform.rotation = Quaternion.identity;
         }
 
         var scale = arms.transform.localScale;
         scale.x = transform.localScale.x;
         scale.y = transform.localScale.x;
         arms.transform.localScale = scale;
-        thrower.transform.localScale = scale;
+        heldThrowable.transform.localScale = scale;
         Cursor.visible = false;
         
-        Debug.DrawRay(thrower.transform.position, Quaternion.Euler(0,0, angleInDegrees) * Vector2.right * 20);
+        Debug.DrawRay(heldThrowable.transform.position, Quaternion.Euler(0,0, angleInDegrees) * Vector2.right * 20);
         
-        var throwRb = thrower.GetComponent<Rigidbody2D>();
+        var throwRb = heldThrowable.GetComponent<Rigidbody2D>();
         if (Input.GetButtonDown("Fire1"))
         {
             throwRb.gravityScale = 1;
             throwRb.AddForce(Quaternion.Euler(0,0, angleInDegrees) * Vector2.right * 5000, ForceMode2D.Force);
-            foreach (var col in thrower.GetComponents<Collider2D>())
+            foreach (var col in heldThrowable.GetComponents<Collider2D>())
             {
                 col.enabled = true;
             }
 
-            thrower = null;
+            heldThrowable = null;
         }
     }
 
@@ -900,10 +900,10 @@ public class Player2D : MonoBehaviour
                 item.GetComponent<SpriteRenderer>().sprite = item.sprites[1];
                 break;
             case "SoundArea":
-                SoundArea soundArea1 = other.GetComponent<SoundArea>();
-                StartCoroutine(SoundManager.sound.UpdateSound(soundArea1.clipIndex));
-                soundArea1.snapshot.TransitionTo(0.1f);
-                soundArea = soundArea1.gameObject;
+                SoundArea area = other.GetComponent<SoundArea>();
+                StartCoroutine(SoundManager.sound.UpdateSound(area.clipIndex));
+                area.snapshot.TransitionTo(0.1f);
+                soundArea = area.gameObject;
                 break;
             case "Door":
                 Door door = other.GetComponent<Door>();
@@ -940,13 +940,13 @@ public class Player2D : MonoBehaviour
                 {
                     return;
                 }
-                Item item2 = other.GetComponent<Item>();
-                pickups.Remove(item2);
-                item2.GetComponent<SpriteRenderer>().sprite = item2.sprites[0];
+                Item item = other.GetComponent<Item>();
+                pickups.Remove(item);
+                item.GetComponent<SpriteRenderer>().sprite = item.sprites[0];
                 break;
             case "SoundArea":
-                SoundArea soundArea1 = other.GetComponent<SoundArea>();
-                if (soundArea1.clipIndex == SoundManager.sound.soundIndex && soundArea1.gameObject == soundArea)
+                SoundArea area = other.GetComponent<SoundArea>();
+                if (area.clipIndex == SoundManager.sound.soundIndex && area.gameObject == soundArea)
                 {
                     StartCoroutine(SoundManager.sound.UpdateSound(1));
                     SoundManager.sound.outsideSnapshot.TransitionTo(0.1f);

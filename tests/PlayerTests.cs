@@ -51,9 +51,9 @@ public class PlayerTests : GameTest
         Run("release Crawl");
         Take(70);
         var crate = Host.Find("Crate");
-        Assert.Equal(crate, Player.thrower?.gameObject);
+        Assert.Equal(crate, Player.heldThrowable?.gameObject);
         Run("hold Crawl", "wait 0.1");
-        Assert.Null(Player.thrower);
+        Assert.Null(Player.heldThrowable);
         Assert.Equal(1, crate.GetComponent<Rigidbody2D>().gravityScale);
         Assert.All(crate.GetComponents<Collider2D>(), c => Assert.True(c.enabled));
     }
@@ -153,10 +153,10 @@ public class PlayerTests : GameTest
         At(70);
         Run("mouse 0 1000", "press Use", "wait 0.5");
         var crate = Host.Find("Crate");
-        Assert.Equal(crate, Player.thrower?.gameObject);
+        Assert.Equal(crate, Player.heldThrowable?.gameObject);
         Assert.Equal(0, crate.GetComponent<Rigidbody2D>().gravityScale);
         Run("press Fire1", "wait 0.3");
-        Assert.Null(Player.thrower);
+        Assert.Null(Player.heldThrowable);
         Assert.True(crate.transform.position.x < 68);
         Assert.True(crate.GetComponent<Rigidbody2D>().velocity.x < 0);
     }
