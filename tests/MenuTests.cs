@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using TMPro;
 using Xunit;
 
-// Jobs 1-9 and 23: new game, save, load, death, dynamic difficulty, pause menu, settings, HUD, level change, debug.
+// New game, save, load, death, dynamic difficulty, pause menu, settings, HUD, level change, debug.
 public class MenuTests : GameTest
 {
     static GameManager Gm => GameManager.control;

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Jobs 10-18, 21, 22, 24: walk and crawl, pick up, equip, aim and fire, bullet hits, reload, melee, heal,
+// Walk and crawl, pick up, equip, aim and fire, bullet hits, reload, melee, heal,
 // throw, notes, player and fall damage, footsteps.
 public class PlayerTests : GameTest
 {

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// Jobs 19-20 and 25-37: doors, interact and dialog, enemy AI, hurt and death, enemy bullets, enemy arrow,
+// Doors, interact and dialog, enemy AI, hurt and death, enemy bullets, enemy arrow,
 // boss, dead boss, endless waves, destroyables and explosions, trigger events, breakables and collision
 // sounds, sound areas and music, helpers, geometry.
 public class WorldTests : GameTest
@@ -31,7 +31,7 @@ public class WorldTests : GameTest
     }
     static void Endless() => Run("call GameManager GoToScene LEVEL ENDLESS", "wait 1.5");
 
-    // ---- 19 Doors ----
+    // ---- Doors ----
     [Fact]
     public void KeyOpensTheLockedDoorAndIsUsedUp()
     {
@@ -120,7 +120,7 @@ public class WorldTests : GameTest
         Assert.True(cell.open);
     }
 
-    // ---- 20 Interact and dialog ----
+    // ---- Interact and dialog ----
     [Fact]
     public void TalkingShowsLinesAndAnswersAndTheChosenBranch()
     {
@@ -167,7 +167,7 @@ public class WorldTests : GameTest
         Assert.True(Said("Squawk!"));
     }
 
-    // ---- 25 Enemy AI ----
+    // ---- Enemy AI ----
     [Fact]
     public void ZombieIdlesThenSeesAndChasesThePlayer()
     {
@@ -253,7 +253,7 @@ public class WorldTests : GameTest
         Assert.Equal(80, Data.health);
     }
 
-    // ---- 26 Enemy hurt and death ----
+    // ---- Enemy hurt and death ----
     [Fact]
     public void EnemyHurtsShowsHealthAndDiesAttacking()
     {
@@ -290,7 +290,7 @@ public class WorldTests : GameTest
         Assert.True(Host.Find("Ammo Crate(Clone)") || Host.Find("Bandage(Clone)") || Host.Find("First Aid Kit(Clone)"));
     }
 
-    // ---- 27 Enemy bullets ----
+    // ---- Enemy bullets ----
     [Fact]
     public void SpitTurnsTowardThePlayerAndHurts()
     {
@@ -313,7 +313,7 @@ public class WorldTests : GameTest
         Assert.True(b == null);
     }
 
-    // ---- 28 Enemy arrow ----
+    // ---- Enemy arrow ----
     [Fact]
     public void ArrowPointsAtANearbyEnemyAndHidesWithoutOne()
     {
@@ -328,7 +328,7 @@ public class WorldTests : GameTest
         Assert.True(Vector3.Angle(arrow.transform.right, z.transform.position - arrow.transform.position) < 30);
     }
 
-    // ---- 29 Boss ----
+    // ---- Boss ----
     [Fact]
     public void BossTakesShotsAndHeadshots()
     {
@@ -344,7 +344,7 @@ public class WorldTests : GameTest
         Assert.Equal("Boss Headshot", Src("Boss").clip.name);
     }
 
-    // ---- 30 Dead boss ----
+    // ---- Dead boss ----
     [Fact]
     public void ShootingTheDeadBossIsMurder()
     {
@@ -366,7 +366,7 @@ public class WorldTests : GameTest
         Assert.Contains("Started save from dying boss", Log);
     }
 
-    // ---- 31 Endless waves ----
+    // ---- Endless waves ----
     [Fact]
     public void WaveCountsDownThenSpawnsNearThePlayer()
     {
@@ -406,7 +406,7 @@ public class WorldTests : GameTest
         Assert.NotNull(Host.Find("Zombie(Clone)"));
     }
 
-    // ---- 32 Destroyables and explosions ----
+    // ---- Destroyables and explosions ----
     [Fact]
     public void BarrelBreaksAndExplodes()
     {
@@ -437,7 +437,7 @@ public class WorldTests : GameTest
         Assert.True(crate.GetComponent<Rigidbody2D>().velocity.x < -1);
     }
 
-    // ---- 33 Trigger events ----
+    // ---- Trigger events ----
     [Fact]
     public void TriggerEventClosesTheDoorLateAndReopensItOnce()
     {
@@ -460,7 +460,7 @@ public class WorldTests : GameTest
         Assert.True(door.open);
     }
 
-    // ---- 34 CollisionBreak and CollisionSound ----
+    // ---- CollisionBreak and CollisionSound ----
     [Fact]
     public void BottleBreaksAfterAHardFall()
     {
@@ -497,7 +497,7 @@ public class WorldTests : GameTest
         Assert.Equal("Crate Slide", a.clip.name);
     }
 
-    // ---- 35 Sound areas and music ----
+    // ---- Sound areas and music ----
     [Fact]
     public void SoundAreaFadesToItsClipAndBackOutside()
     {
@@ -541,7 +541,7 @@ public class WorldTests : GameTest
         Assert.Equal(pitch, (float)Get<Animator>("Fan").parameters["Speed"]);
     }
 
-    // ---- 36 Helpers ----
+    // ---- Helpers ----
     [Fact]
     public void PlacedHelpersSetTheirObjects()
     {
@@ -619,7 +619,7 @@ public class WorldTests : GameTest
         Assert.Equal((9, 10), (Get<Cinemachine.CinemachineVirtualCamera>("CM Normal").Priority, Get<Cinemachine.CinemachineVirtualCamera>("CM Aim").Priority));
     }
 
-    // ---- 37 Geometry ----
+    // ---- Geometry ----
     static float Area(Vector2[] p, int[] t = null)
     {
         float a = 0;
