@@ -39,15 +39,13 @@ public class SoundManager : MonoBehaviour
         volume = audioSource.volume;
     }
 
-    public IEnumerator UpdateSound(int sound)
+    public IEnumerator UpdateSound(int index)
     {
-        // Here sound is the int parameter, which hides the static field. soundIndex is set before
-        // fading, so a repeat of the same index during the fade is ignored.
-        if (sound != soundIndex)
+        // soundIndex is set before fading, so a repeat of the same index during the fade is ignored.
+        if (index != soundIndex)
         {
-            soundIndex = sound;
-            
-            float initialVolume = volume;
+            soundIndex = index;
+
             // Example: volume 1 steps through 1.0, 0.9 and on to about 0, eleven steps of 0.05 s;
             // the fade-in climbs back in steps of 0.1 to the full volume. A fade that a newer index
             // replaces stops where it is, and the newer one goes on from there.
@@ -55,18 +53,18 @@ public class SoundManager : MonoBehaviour
             {
                 audioSource.volume = i;
                 yield return new WaitForSeconds(0.05f);
-                if (soundIndex != sound) yield break;
+                if (soundIndex != index) yield break;
             }
 
             audioSource.Stop();
-            audioSource.clip = clips[sound];
+            audioSource.clip = clips[index];
             audioSource.Play();
 
-            for (float i = audioSource.volume; i < initialVolume + 0.05; i += 0.1f)
+            for (float i = audioSource.volume; i < volume + 0.05; i += 0.1f)
             {
                 audioSource.volume = i;
                 yield return new WaitForSeconds(0.05f);
-                if (soundIndex != sound) yield break;
+                if (soundIndex != index) yield break;
             }
         }
     }
