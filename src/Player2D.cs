@@ -439,9 +439,7 @@ public class Player2D : MonoBehaviour
         Debug.Log("Reloading");
         if (gun.reloadPerBullet)
         {
-            int amount = GameManager.control.playerData.ammo[GameManager.control.playerData.gun] >= gun.ammoPerClip
-                ? gun.ammoPerClip - GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun]
-                : Mathf.Min(gun.ammoPerClip - GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun], GameManager.control.playerData.ammo[GameManager.control.playerData.gun]);
+            int amount = Mathf.Min(gun.ammoPerClip - GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun], GameManager.control.playerData.ammo[GameManager.control.playerData.gun]);
                 
             if (gun.clipPrefab != null)
             {
@@ -484,9 +482,7 @@ public class Player2D : MonoBehaviour
             }
             else
             {
-                amount = GameManager.control.playerData.ammo[GameManager.control.playerData.gun] >= gun.ammoPerClip
-                    ? gun.ammoPerClip - GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun]
-                    : Mathf.Min(gun.ammoPerClip - GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun], GameManager.control.playerData.ammo[GameManager.control.playerData.gun]);
+                amount = Mathf.Min(gun.ammoPerClip - GameManager.control.playerData.ammoInClip[GameManager.control.playerData.gun], GameManager.control.playerData.ammo[GameManager.control.playerData.gun]);
             }
             
             for (int i = 0; i < gun.reloadTime / Time.deltaTime; i++)
